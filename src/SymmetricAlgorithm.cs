@@ -290,10 +290,6 @@ namespace Com.DalleVel.Security {
 				throw new System.UnauthorizedAccessException();
 			}
 
-			if (input == null || count <= 0) {
-				return;
-			}
-
 			// At the start of a message, reload the chaining value from the stored IV, or reset
 			// the CTR counter, so that each message begins identically.
 			if (this.mIsHomeBlock) {
@@ -306,6 +302,10 @@ namespace Com.DalleVel.Security {
 				}
 
 				this.mIsHomeBlock = false;
+			}
+
+			if (input == null || count <= 0) {
+				return;
 			}
 
 			// Bytes still needed to complete the buffered partial block; for example, with a
@@ -424,8 +424,8 @@ namespace Com.DalleVel.Security {
 						break;
 
 					case PaddingMode.ISO10126:
-						// Only the count byte is written; the bytes before it keep whatever the
-						// buffer already holds.
+						// Random bytes, then the count byte.
+						Array.Copy(Utils.GenerateRandom(length - 1), 0, this.mInputBuffer, this.mRemainderBytes, length - 1);
 						this.mInputBuffer[this.mBlockSizeInBytes - 1] = (byte)length;
 						break;
 
