@@ -80,34 +80,34 @@ namespace Com.DalleVel.Security
             }
 
             byte[] X = x.GetEncoded();
-            byte[] Y;
+            byte[] encoded;
             int pos = X.Length + 1;
 
             if (flag.Equals(ECPointCompressionFlag.Compression))
             {
-                Y = new byte[pos];
-                Y[0] = (byte)(y.ToBigInteger().TestBit(0) ? 0x03 : 0x02);
+                encoded = new byte[pos];
+                encoded[0] = (byte)(y.ToBigInteger().TestBit(0) ? 0x03 : 0x02);
             }
             else
             {
                 byte[] yEnc = y.GetEncoded();
-                Y = new byte[pos + yEnc.Length];
+                encoded = new byte[pos + yEnc.Length];
                 if (flag.Equals(ECPointCompressionFlag.None))
                 {
-                    Y[0] = 0x04;
+                    encoded[0] = 0x04;
                 }
                 else
                 {
-                    Y[0] = (byte)(y.ToBigInteger().TestBit(0) ? 0x07 : 0x06);
+                    encoded[0] = (byte)(y.ToBigInteger().TestBit(0) ? 0x07 : 0x06);
                 }
 
-                yEnc.CopyTo(Y, pos);
+                yEnc.CopyTo(encoded, pos);
             }
 
             // X follows the tag in every branch, so it is copied only once the buffer is sized.
-            X.CopyTo(Y, 1);
+            X.CopyTo(encoded, 1);
 
-            return Y;
+            return encoded;
         }
 
         /// <summary>
@@ -128,8 +128,7 @@ namespace Com.DalleVel.Security
                 return curve.Infinity;
             }
 
-            BigInteger e = k;
-            BigInteger h = e.Multiply(BigInteger.Three);
+            BigInteger h = k.Multiply(BigInteger.Three);
 
             ECPoint neg = Negate();
             ECPoint R = this;
@@ -143,9 +142,9 @@ namespace Com.DalleVel.Security
                 R = R.Twice();
 
                 bool hBit = h.TestBit(index);
-                bool eBit = e.TestBit(index);
+                bool kBit = k.TestBit(index);
 
-                if (hBit != eBit)
+                if (hBit != kBit)
                 {
                     R = R.Add(hBit ? this : neg);
                 }
