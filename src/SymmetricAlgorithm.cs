@@ -314,10 +314,10 @@ namespace Com.DalleVel.Security {
 
 			if (this.mRemainderBytes != 0) {
 
-				// Modes numbered 100 or more keep more than one block in reserve so that the final
-				// block can still be stolen, so they take input only when it goes beyond that
+				// The stealing modes, ECBCTS onward, keep more than one block in reserve so that the
+				// final block can still be stolen, so they take input only when it goes beyond that
 				// reserve. The other modes flush as soon as one block is complete.
-				if (((int)this.mMode < 100 && count >= length) || ((int)this.mMode >= 100 && count > (this.mBlockSizeInBytes + length))) {
+				if ((this.mMode < CipherMode.ECBCTS && count >= length) || (this.mMode >= CipherMode.ECBCTS && count > (this.mBlockSizeInBytes + length))) {
 
 					if (length > 0) {
 						Array.Copy(input, offset, this.mInputBuffer, this.mRemainderBytes, length);
@@ -359,10 +359,10 @@ namespace Com.DalleVel.Security {
 				}
 			}
 
-			// Modes numbered 100 or more stop while two blocks or fewer remain, leaving the last
-			// full block and any partial one for TransformTail.
-			while ((int)this.mMode < 100 && count >= this.mBlockSizeInBytes ||
-			       (int)this.mMode >= 100 && count > (this.mBlockSizeInBytes << 1)) {
+			// The stealing modes, ECBCTS onward, stop while two blocks or fewer remain, leaving the
+			// last full block and any partial one for TransformTail.
+			while (this.mMode < CipherMode.ECBCTS && count >= this.mBlockSizeInBytes ||
+			       this.mMode >= CipherMode.ECBCTS && count > (this.mBlockSizeInBytes << 1)) {
 
 				Transform(input, offset, this.mOutputBuffer);
 				for (int i = 0; i < this.mBlockSizeInBytes; i++) {
@@ -388,11 +388,11 @@ namespace Com.DalleVel.Security {
 			this.TransformBlock(input, offset, count, output);
 			bool status = true;
 
-			if (this.mMode.Equals(CipherMode.CFB) || this.mMode.Equals(CipherMode.OFB) || this.mMode.Equals(CipherMode.CTR) || (int)this.mMode >= 100) {
+			if (this.mMode.Equals(CipherMode.CFB) || this.mMode.Equals(CipherMode.OFB) || this.mMode.Equals(CipherMode.CTR) || this.mMode >= CipherMode.ECBCTS) {
 
 				// The stealing modes need more than one full block of input in total; a shorter
 				// message is reported as a failure.
-				if ((int)this.mMode >= 100 && this.mRemainderBytes <= this.mBlockSizeInBytes) {
+				if (this.mMode >= CipherMode.ECBCTS && this.mRemainderBytes <= this.mBlockSizeInBytes) {
 					status = false;
 
 				} else if (this.mRemainderBytes > 0) {
@@ -418,7 +418,7 @@ namespace Com.DalleVel.Security {
 
 					case PaddingMode.ANSIX923:
 						for (int i = this.mRemainderBytes, n = 1; n < length; n++) {
-							this.mInputBuffer[i++] = (byte)0x00;
+							this.mInputBuffer[i++] = 0x00;
 						}
 						this.mInputBuffer[this.mBlockSizeInBytes - 1] = (byte)length;
 						break;
@@ -431,16 +431,16 @@ namespace Com.DalleVel.Security {
 
 					case PaddingMode.ISO7816:
 						// With no remainder, the 0x80 marker starts a fresh block.
-						this.mInputBuffer[this.mRemainderBytes] = (byte)0x80;
+						this.mInputBuffer[this.mRemainderBytes] = 0x80;
 						for (int i = this.mRemainderBytes + 1; length > 1; i++) {
-							this.mInputBuffer[i] = (byte)0x00;
+							this.mInputBuffer[i] = 0x00;
 							length--;
 						}
 						break;
 
 					case PaddingMode.Zeros:
 						for (int i = this.mRemainderBytes; length > 0; i++) {
-							this.mInputBuffer[i] = (byte)0x00;
+							this.mInputBuffer[i] = 0x00;
 							length--;
 						}
 						break;
